@@ -1,0 +1,80 @@
+// Stand-in for the Team Foundation client library: a workspace of the stand-in server.
+using System.Collections.Generic;
+using System.IO;
+
+namespace Microsoft.TeamFoundation.VersionControl.Client
+{
+    public class Workspace
+    {
+        private readonly VersionControlServer versionControl;
+        private readonly string name;
+        private readonly List<WorkingFolder> folders = new List<WorkingFolder>();
+
+        internal Workspace(VersionControlServer versionControl, string name)
+        {
+            this.versionControl = versionControl;
+            this.name = name;
+        }
+
+        internal string Name
+        {
+            get { return name; }
+        }
+
+        internal List<WorkingFolder> Folders
+        {
+            get { return folders; }
+        }
+
+        public bool IsLocalPathMapped(string localPath)
+        {
+            string localItem = new WorkingFolder(string.Empty, localPath).LocalItem;
+            return folders.Exists(folder => folder.LocalItem == localItem);
+        }
+
+        public void CreateMapping(WorkingFolder workingFolder)
+        {
+            folders.Add(workingFolder);
+            versionControl.Update(this);
+        }
+
+        public GetStatus Get()
+        {
+            return versionControl.Get(this);
+        }
+
+        public void Delete()
+        {
+            versionControl.Delete(this);
+        }
+    }
+
+    public class WorkingFolder
+    {
+        private readonly string serverItem;
+        private readonly string localItem;
+
+        public WorkingFolder(string serverItem, string localItem)
+        {
+            this.serverItem = serverItem;
+            this.localItem = Path.TrimEndingDirectorySeparator(Path.GetFullPath(localItem));
+        }
+
+        public string ServerItem
+        {
+            get { return serverItem; }
+        }
+
+        public string LocalItem
+        {
+            get { return localItem; }
+        }
+    }
+
+    /// <summary>
+    /// The outcome of a get; the tasks keep it but read nothing from it.
+    /// </summary>
+    public class GetStatus
+    {
+    }
+}
