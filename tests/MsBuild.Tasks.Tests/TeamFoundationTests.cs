@@ -52,25 +52,7 @@ namespace MsBuild.Tasks.Tests
         }
 
         [Fact]
-        public void TFSGetTaskGetsTreeIntoFolder()
-        {
-            string root;
-            int port;
-            using (HttpListener server = StartServer(out root, out port))
-            {
-                BuildEngine engine = new BuildEngine();
-                string local = BuildEngine.NewFolder();
-
-                Assert.True(NewTFSGetTask(engine, port, local, "secret").Execute());
-                Assert.Equal("one", File.ReadAllText(Path.Combine(local, "a.txt")));
-                Assert.Equal("two", File.ReadAllText(Path.Combine(local, "sub", "b.txt")));
-                Assert.False(File.Exists(Path.Combine(local, "other.txt")));
-                Assert.Contains("Get $/proj/sub/b.txt", engine.Messages);
-            }
-        }
-
-        [Fact]
-        public void TFSGetTaskFailsWithErrorForWrongPassword()
+        public void TFSGetTaskGetsTreeIntoFolderWithTheRightPasswordOnly()
         {
             string root;
             int port;
@@ -82,6 +64,12 @@ namespace MsBuild.Tasks.Tests
                 Assert.False(NewTFSGetTask(engine, port, local, "wrong").Execute());
                 Assert.Single(engine.Errors);
                 Assert.Empty(Directory.GetFileSystemEntries(local));
+
+                Assert.True(NewTFSGetTask(engine, port, local, "secret").Execute());
+                Assert.Equal("one", File.ReadAllText(Path.Combine(local, "a.txt")));
+                Assert.Equal("two", File.ReadAllText(Path.Combine(local, "sub", "b.txt")));
+                Assert.False(File.Exists(Path.Combine(local, "other.txt")));
+                Assert.Contains("Get $/proj/sub/b.txt", engine.Messages);
             }
         }
 
