@@ -47,7 +47,6 @@ namespace Microsoft.TeamFoundation.Client
     {
         private readonly Uri uri;
         private readonly ICredentialsProvider provider;
-        private HttpClient client = null;
         private VersionControlServer versionControl = null;
 
         public TeamFoundationServer(string url, ICredentialsProvider provider)
@@ -69,7 +68,7 @@ namespace Microsoft.TeamFoundation.Client
             HttpClientHandler handler = new HttpClientHandler();
             handler.Credentials = provider.GetCredentials(uri, null);
             handler.PreAuthenticate = true;
-            client = new HttpClient(handler);
+            HttpClient client = new HttpClient(handler);
             client.BaseAddress = uri;
             VersionControlServer server = new VersionControlServer(client);
             server.Send(HttpMethod.Get, "auth", null);

@@ -28,7 +28,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 
         public bool IsLocalPathMapped(string localPath)
         {
-            string localItem = new WorkingFolder(string.Empty, localPath).LocalItem;
+            string localItem = WorkingFolder.FullPath(localPath);
             return folders.Exists(folder => folder.LocalItem == localItem);
         }
 
@@ -57,7 +57,12 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public WorkingFolder(string serverItem, string localItem)
         {
             this.serverItem = serverItem;
-            this.localItem = Path.TrimEndingDirectorySeparator(Path.GetFullPath(localItem));
+            this.localItem = FullPath(localItem);
+        }
+
+        internal static string FullPath(string localItem)
+        {
+            return Path.TrimEndingDirectorySeparator(Path.GetFullPath(localItem));
         }
 
         public string ServerItem
