@@ -104,7 +104,7 @@ namespace MsBuild.General
                 {
                     if (!string.IsNullOrEmpty(attribute))
                     {
-                        string val = i.Attributes(attribute).Single().Value;
+                        string val = (string)i.Attribute(attribute);
 
                         if (string.Compare(val, text, true) == 0)
                         {
