@@ -175,8 +175,7 @@ namespace MsBuild.TeamFoundation.Client
             }
             catch (Exception ex)
             {
-                System.Console.WriteLine(ex.Message);
-                System.Console.ReadLine();
+                Log.LogErrorFromException(ex);
                 return false;
             }
 
