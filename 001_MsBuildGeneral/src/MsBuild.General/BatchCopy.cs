@@ -87,6 +87,7 @@ namespace MsBuild.General
                         string[] exDirs = directoriesToExclude.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                         string dirsStr = string.Join(" ", exDirs);
                         if (dirsStr.IndexOf(str, StringComparison.OrdinalIgnoreCase) != -1) continue;
+                        if (Array.Exists(exDirs, exDir => string.Compare(exDir, Path.GetFileName(str), StringComparison.OrdinalIgnoreCase) == 0)) continue;
                     }
                     string dirName = Path.GetFileName(str);
                     string dirSrc = Path.Combine(source, dirName);
