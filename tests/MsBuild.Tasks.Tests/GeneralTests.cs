@@ -43,6 +43,7 @@ namespace MsBuild.Tasks.Tests
             string source = BuildEngine.NewFolder();
             Directory.CreateDirectory(Path.Combine(source, "sub", "deep"));
             Directory.CreateDirectory(Path.Combine(source, "obj"));
+            Directory.CreateDirectory(Path.Combine(source, "bin"));
             File.WriteAllText(Path.Combine(source, "a.txt"), "a");
             File.WriteAllText(Path.Combine(source, "a.pdb"), "p");
             File.WriteAllText(Path.Combine(source, "sub", "s.txt"), "s");
@@ -51,13 +52,14 @@ namespace MsBuild.Tasks.Tests
             string destination = Path.Combine(BuildEngine.NewFolder(), "out");
             BatchCopy task = NewBatchCopy(new BuildEngine(), source, destination);
             task.ExtensionToExclude = ".pdb;.dll";
-            task.DirectoriesToExclude = Path.Combine(source, "obj");
+            task.DirectoriesToExclude = Path.Combine(source, "obj") + ";BIN";
 
             Assert.True(task.Execute());
             Assert.Equal("a", File.ReadAllText(Path.Combine(destination, "a.txt")));
             Assert.Equal("s", File.ReadAllText(Path.Combine(destination, "sub", "s.txt")));
             Assert.False(File.Exists(Path.Combine(destination, "a.pdb")));
             Assert.False(Directory.Exists(Path.Combine(destination, "obj")));
+            Assert.False(Directory.Exists(Path.Combine(destination, "bin")));
             Assert.False(Directory.Exists(Path.Combine(destination, "sub", "deep")));
         }
 
@@ -103,28 +105,24 @@ namespace MsBuild.Tasks.Tests
         {
             string folder = BuildEngine.NewFolder();
             string file = Path.Combine(folder, "app.xml");
-            File.WriteAllText(file, Config);
+            string config = Config.Replace("<other>", "<setting>mode</setting><other>");
+            File.WriteAllText(file, config);
             XmlFindReplace task = NewXmlFindReplace(new BuildEngine(), file, "setting", "mode");
             task.Attribute = "name";
             task.DestinationFile = Path.Combine(folder, "out.xml");
 
             Assert.True(task.Execute());
-            AssertXml(Config.Replace("\"mode\"", "\"release\""), task.DestinationFile);
-            Assert.Equal(Config, File.ReadAllText(file));
+            AssertXml(config.Replace("\"mode\"", "\"release\""), task.DestinationFile);
+            Assert.Equal(config, File.ReadAllText(file));
         }
 
         [Fact]
-        public void XmlFindReplaceFailsWithErrorForElementWithoutAttribute()
+        public void XmlFindReplaceFailsWithErrorForMissingFile()
         {
             BuildEngine engine = new BuildEngine();
-            string file = Path.Combine(BuildEngine.NewFolder(), "app.xml");
-            File.WriteAllText(file, Config);
-            XmlFindReplace task = NewXmlFindReplace(engine, file, "other", "debug");
-            task.Attribute = "name";
 
-            Assert.False(task.Execute());
+            Assert.False(NewXmlFindReplace(engine, Path.Combine(BuildEngine.NewFolder(), "app.xml"), "setting", "debug").Execute());
             Assert.Single(engine.Errors);
-            Assert.Equal(Config, File.ReadAllText(file));
         }
     }
 }

@@ -82,6 +82,10 @@ namespace MsBuild.Tasks.Tests
             {
                 BuildEngine engine = new BuildEngine();
                 string local = BuildEngine.NewFolder();
+                MsBuild.TeamFoundation.Client.TfsGet wrong = NewTfsGet(engine, port, local);
+                wrong.Password = "wrong";
+                Assert.False(wrong.Execute());
+                Assert.Single(engine.Errors);
 
                 Assert.True(NewTfsGet(engine, port, local).Execute());
                 Assert.Equal("two", File.ReadAllText(Path.Combine(local, "sub", "b.txt")));
