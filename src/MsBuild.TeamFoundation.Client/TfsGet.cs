@@ -166,7 +166,7 @@ namespace MsBuild.TeamFoundation.Client
                     workspace.CreateMapping(workfolder);
                 }
 
-                GetStatus status  = workspace.Get();
+                workspace.Get();
 
                 if (unbind)
                 { // then delete mapping & workspace
@@ -185,8 +185,7 @@ namespace MsBuild.TeamFoundation.Client
         private Workspace CreateWorkspace(VersionControlServer versionControl, string workspaceName)
         {
             Log.LogMessage("Creating new workspace");
-            Workspace workspace = versionControl.CreateWorkspace(workspaceName);
-            return workspace;
+            return versionControl.CreateWorkspace(workspaceName);
         }
 
         private void versionControl_UpdatedWorkspace(object sender, WorkspaceEventArgs e)

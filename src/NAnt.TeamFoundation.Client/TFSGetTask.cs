@@ -160,7 +160,7 @@ public class TFSGetTask : Task
                 workSpace.CreateMapping(wf);
               }
 
-              GetStatus status = workSpace.Get();
+              workSpace.Get();
               
               workSpace.Delete();
             }
