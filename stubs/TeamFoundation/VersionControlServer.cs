@@ -67,7 +67,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         /// <summary>
         /// Writes every file under each mapped server item into the mapped local folder.
         /// </summary>
-        internal GetStatus Get(Workspace workspace)
+        internal void Get(Workspace workspace)
         {
             if (OperationStarting != null)
                 OperationStarting(this, new OperationEventArgs(OperationEventType.Get));
@@ -84,7 +84,6 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             }
             if (OperationFinished != null)
                 OperationFinished(this, new OperationEventArgs(OperationEventType.Get));
-            return new GetStatus();
         }
 
         internal string Send(HttpMethod method, string query, string body)

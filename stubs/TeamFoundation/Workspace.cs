@@ -38,9 +38,9 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             versionControl.Update(this);
         }
 
-        public GetStatus Get()
+        public void Get()
         {
-            return versionControl.Get(this);
+            versionControl.Get(this);
         }
 
         public void Delete()
@@ -74,12 +74,5 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         {
             get { return localItem; }
         }
-    }
-
-    /// <summary>
-    /// The outcome of a get; the tasks keep it but read nothing from it.
-    /// </summary>
-    public class GetStatus
-    {
     }
 }
